@@ -1,0 +1,5 @@
+namespace Garsabex.Platform.Implementations.SymitarConnect.Infrastructure {
+    public interface IProviderFactory {
+        T Create<T>();
+    }
+}
