@@ -23,6 +23,7 @@ namespace Garsabex.Platform.Implementations.SymitarConnect
         public void Initalize(string basePath)
         {
             kernal.Bind<ISocketConnection>().To<SocketConnection>();
+            kernal.Bind<IProviderFactory>().To<ProviderFactory>();
             // The kernel builds one configuration manager from basePath and shares it with every
             // class implementing IProviderImp, which includes all five providers below; other
             // requests for IConfigurationManager do not match this binding.

@@ -18,7 +18,7 @@ namespace Garsabex.Platform.Implementations.SymitarConnect.Infrastructure
 
         public ImpConfigurationManager(string basePath, ISecurity security)
         {
-            this.config = JsonConvert.DeserializeObject<ImpConfiguration>(File.ReadAllText(basePath + @"\Config\SymitarConnect\config.json"));
+            this.config = JsonConvert.DeserializeObject<ImpConfiguration>(File.ReadAllText(Path.Combine(basePath, "Config", "SymitarConnect", "config.json")));
             this.config.SysPassword = security.Decrypt(this.config.SysPassword);
         }
         public Configuration GetConfiguration()

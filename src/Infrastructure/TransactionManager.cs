@@ -55,7 +55,7 @@ namespace Garsabex.Platform.Implementations.SymitarConnect.Infrastructure
 
     public class ImpTransactionManager : TransactionManager
     {
-        public ImpTransactionManager(Transaction transaction, ImpSession session, ImpConfigurationManager configurationManager)
+        public ImpTransactionManager(Core.Models.Infrastructure.Transaction transaction, ImpSession session, ImpConfigurationManager configurationManager)
         {
             this.Transaction = transaction;
             this.Session = session;

@@ -4,7 +4,6 @@
  * configuration read in the constructor. After Complete succeeds, it maps the accounts that the
  * transaction left on the session into platform Account objects.
  */
-using Garsabex.Platform.Core.Exceptions;
 using Garsabex.Platform.Core.Interfaces;
 using Garsabex.Platform.Core.Models;
 using Garsabex.Platform.Core.Models.Infrastructure;

@@ -5,7 +5,6 @@
  * SocketTransactionManager with the configuration read once in the constructor, throws the fault
  * reason if Complete fails, and maps session.Member back into a platform Member.
  */
-using Garsabex.Platform.Core.Exceptions;
 using Garsabex.Platform.Core.Interfaces;
 using Garsabex.Platform.Core.Models;
 using Garsabex.Platform.Core.Models.Infrastructure;

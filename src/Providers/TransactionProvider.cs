@@ -6,7 +6,6 @@
  * session's fault reason when Complete fails, and maps session.Transactions into platform
  * transactions.
  */
-using Garsabex.Platform.Core.Exceptions;
 using Garsabex.Platform.Core.Interfaces;
 using Garsabex.Platform.Core.Models;
 using Garsabex.Platform.Core.Models.Infrastructure;

@@ -5,7 +5,6 @@
  * read in the constructor. After a successful Complete, only the transfer id is taken back from
  * the session.
  */
-using Garsabex.Platform.Core.Exceptions;
 using Garsabex.Platform.Core.Interfaces;
 using Garsabex.Platform.Core.Models;
 using Garsabex.Platform.Core.Models.Infrastructure;

@@ -12,6 +12,7 @@ namespace Garsabex.Platform.Implementations.SymitarConnect.Infrastructure.Steps
     using Client;
     using Garsabex.Platform.Implementations.SymitarConnect.Models;
     using Account = Models.Account;
+    using Transaction = Models.Transaction;
 
     public class GetTransactions : TransctionStep
     {

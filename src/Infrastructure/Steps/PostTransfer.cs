@@ -1,5 +1,6 @@
 namespace Garsabex.Platform.Implementations.SymitarConnect.Infrastructure.Steps
 {
+    using System;
     using System.Diagnostics;
     using Garsabex.Platform.Core.Models.Infrastructure;
 
