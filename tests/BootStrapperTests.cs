@@ -23,7 +23,7 @@ namespace SymitarConnect.Tests
         [Fact]
         public void InitalizeBindsTheProvidersAndReadsTheDecryptedSettings()
         {
-            var kernel = Platform.Start(9999, "core.test", 1);
+            var kernel = new Platform(9999, "core.test", 1).Kernel;
 
             Assert.IsType<AccountProvider>(kernel.Get<IAccountProvider>("SymitarConnect"));
             Assert.IsType<MemberProvider>(kernel.Get<IMemberProvider>("SymitarConnect"));

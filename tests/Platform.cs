@@ -12,22 +12,27 @@ namespace SymitarConnect.Tests
     /// Does the platform's part: a base path holding config.json, a kernel with ISecurity bound,
     /// and BootStrapper.Initalize on it.
     /// </summary>
-    public static class Platform
+    public class Platform
     {
-        public static IKernel Start(int port, string serverCertificateName = "", int forceAccept = 0)
+        public Platform(int port, string serverCertificateName = "", int forceAccept = 0)
         {
             var config = JObject.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Config", "SymitarConnect", "config.json")));
             config["Port"] = port;
             config["ServerCertificateName"] = serverCertificateName;
             config["forceAccept"] = forceAccept;
-            var basePath = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(Path.Combine(basePath, "Config", "SymitarConnect"));
-            File.WriteAllText(Path.Combine(basePath, "Config", "SymitarConnect", "config.json"), config.ToString());
+            this.BasePath = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(Path.Combine(this.BasePath, "Config", "SymitarConnect"));
+            File.WriteAllText(Path.Combine(this.BasePath, "Config", "SymitarConnect", "config.json"), config.ToString());
 
-            var kernel = new StandardKernel();
-            kernel.Bind<ISecurity>().To<Base64Security>();
-            new BootStrapper(kernel).Initalize(basePath);
-            return kernel;
+            this.Kernel = new StandardKernel();
+            this.Kernel.Bind<ISecurity>().To<Base64Security>();
+            new BootStrapper(this.Kernel).Initalize(this.BasePath);
         }
+
+        public string BasePath { get; }
+
+        public IKernel Kernel { get; }
+
+        public T Provider<T>() => this.Kernel.Get<T>("SymitarConnect");
     }
 }

@@ -38,8 +38,8 @@ namespace Garsabex.Platform.Implementations.SymitarConnect.Infrastructure.Steps
             var postCheckRequestResponse = socketConnection.SendCommand(postCheckRequestCommand);
             if (postCheckRequestResponse?.IndexOf("~K0~") < 0)
             {
-                Trace.TraceWarning($"SymitarConnect: PostTransfer Failed:{postCheckRequestResponse}");
-                session.TransactionFaultReason = "PostTransfer Failed";
+                Trace.TraceWarning($"SymitarConnect: PostCheckRequest Failed:{postCheckRequestResponse}");
+                session.TransactionFaultReason = "PostCheckRequest Failed";
                 return false;
             }
 

@@ -32,7 +32,7 @@ namespace Garsabex.Platform.Implementations.SymitarConnect.Infrastructure.Steps
             requestFields += $"~JTRTOACCT={session.Member.MemberId}";
             requestFields += $"~JTRTOID={receivingAccount.AccountNumber}";
             requestFields += $"~JTRTOTYPE={receivingAccount.AccountType}";
-            var amount = (int)(transfer.Amount* 100);
+            var amount = (int)Math.Round(transfer.Amount * 100);
             requestFields += $"~JTRAMOUNT={amount}";
             requestFields += $"~JTREFFECTDATE={transfer.ScheduledDate:yyyyMMdd}";
             requestFields += "~JTRDATE";

@@ -28,7 +28,7 @@ namespace Garsabex.Platform.Implementations.SymitarConnect.Infrastructure.Steps
                 return true;
             }
 
-            Trace.TraceWarning($"SymitarConnect: PostTransfer Failed:{response}");
+            Trace.TraceWarning($"SymitarConnect: VerifyPin Failed:{response}");
             session.TransactionFaultReason = "VerifyPin Failed";
             return false;
         }
