@@ -1,5 +1,5 @@
 /*
- * Loads the connector's settings once, at construction, from Config\SymitarConnect\config.json
+ * Loads the connector's settings once, at construction, from Config/SymitarConnect/config.json
  * under the given base path and replaces the stored system password with its decrypted form, so
  * every GetConfiguration call returns that same decrypted instance.
  */

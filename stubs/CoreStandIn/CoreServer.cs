@@ -114,7 +114,7 @@ namespace CoreStandIn
             }
         }
 
-        public string Handle(string request)
+        private string Handle(string request)
         {
             var parts = request.Split('~');
             var id = parts[0];
