@@ -272,8 +272,7 @@ namespace CoreStandIn
             }
 
             var amount = long.Parse(command == "FEE" ? (string)this.Data["StopPaymentFee"] : Field("TRAMOUNT"), CultureInfo.InvariantCulture);
-            var loan = from["59"] != null;
-            if (amount <= 0 || long.Parse((string)from[loan ? "AVAILABLECREDIT" : "AVAILABLEBALANCE"], CultureInfo.InvariantCulture) < amount)
+            if (amount <= 0 || long.Parse((string)from[Available(from)], CultureInfo.InvariantCulture) < amount)
             {
                 return $"{id}~K4~Amount over the available balance";
             }
@@ -295,8 +294,10 @@ namespace CoreStandIn
         {
             var loan = account["59"] != null;
             Add(account, loan ? "59" : "BALANCE", loan ? -amount : amount);
-            Add(account, loan ? "AVAILABLECREDIT" : "AVAILABLEBALANCE", amount);
+            Add(account, Available(account), amount);
         }
+
+        private static string Available(JObject account) => account["59"] != null ? "AVAILABLECREDIT" : "AVAILABLEBALANCE";
 
         private static void Add(JObject account, string field, long amount)
         {
