@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Security.Authentication;
@@ -39,6 +40,14 @@ namespace SymitarConnect.Tests
 
         private JObject Record(string list, string id) => (JObject)this.core.Member(MemberId)[list].First(r => (string)r["ID"] == id);
 
+        /// <summary>
+        /// Gives the member loan 0004 of type 29, the one loan type with a detail query, and no
+        /// maturity date (eight zeros).
+        /// </summary>
+        private void AddShareSecuredLoan() => ((JArray)this.core.Member(MemberId)["LOAN"]).Add(JObject.Parse(
+            @"{ ID: '0004', CLOSEDATE: '00000000', DESCRIPTION: 'Share Secured', TYPE: '29', 59: '300000', AVAILABLECREDIT: '0', INTERESTLASTYEAR: '0', INTERESTYTD: '0',
+                DUEDATE: '00000000', PAYMENTDUE: '0', PAYOFFAMOUNT: '300000', STATEMENTOLDBALANCE: '300000', PASTDUEAMOUNT: '0', MATURITYDATE: '00000000', DIVYTD: '0', DIVLASTYEAR: '0' }"));
+
         [Fact]
         public void GetAccountsListsOpenSharesThenOpenLoansMapped()
         {
@@ -53,6 +62,11 @@ namespace SymitarConnect.Tests
             Assert.Equal((AccountType.Credit, AccountSubType.Credit_Card, AccountAccess.Internal), (loan.AccountType, loan.AccountSubType, loan.AccountTransferAccess));
             Assert.Equal((12500.00m, 350.00m, 12620.00m, 12850.00m, 380.00m), (loan.CurrentBalance, loan.PaymentAmount, loan.PayoffAmount, loan.StatementBalance, loan.IntOrDivYTD));
             Assert.Equal((AccountSubType.Mastercard, 4360.00m, 15.00m), (accounts[4].AccountSubType, accounts[4].AvailableBalance, accounts[4].PastDueAmount));
+            Assert.All(accounts, a => Assert.Equal(AccountStatusType.Open, a.AccountStatus));
+
+            this.AddShareSecuredLoan();
+            var shareSecured = this.platform.Provider<IAccountProvider>().GetAccounts(MemberId, Pin).Last();
+            Assert.Equal(("0004", AccountType.Loan, 3000.00m), (shareSecured.AccountNumber, shareSecured.AccountType, shareSecured.CurrentBalance));
         }
 
         [Fact]
@@ -93,6 +107,12 @@ namespace SymitarConnect.Tests
 
             var member = this.core.Member(MemberId);
             Assert.Equal(("67", "1"), ((string)member["WARNINGCODE:1"], (string)member["FROZEN"]));
+
+            // A slot whose warning expires is used only when no slot is free.
+            member["WARNINGCODE:1"] = "12";
+            member["WARNINGEXPIRATION:1"] = "20270101";
+            Assert.True(this.platform.Provider<IMemberProvider>().CreateAudioBlock(MemberId, Pin));
+            Assert.Equal(("12", "67"), ((string)member["WARNINGCODE:1"], (string)member["WARNINGCODE:2"]));
         }
 
         [Fact]
@@ -107,6 +127,18 @@ namespace SymitarConnect.Tests
             Assert.Equal((TransactionCode.Draft, 1042), (transactions[2].TransactionCode, transactions[2].CheckNumber));
             // A transfer-coded withdrawal of code T is a transfer to another member.
             Assert.Equal(TransactionCode.Miscellaneous, transactions[3].TransactionCode);
+
+            // The core's amounts read the same whatever the service's culture.
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                Assert.Equal(45.23m, this.platform.Provider<ITransactionProvider>().GetTransactions(MemberId, Pin, "0000", new DateTime(2026, 12, 1), new DateTime(2026, 12, 31))[0].TransactionAmount);
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
         }
 
         [Fact]
@@ -149,6 +181,12 @@ namespace SymitarConnect.Tests
             var over = new Transfer { SourceAccount = accounts[2], ReceivingAccount = accounts[0], Amount = 842.51m };
             Assert.Equal("PostTransfer Failed", Assert.Throws<Exception>(() => transfers.DoTransfer(MemberId, Pin, over)).Message);
             Assert.Equal("84250", (string)this.Record("SHARE", "0010")["BALANCE"]);
+
+            // A loan that maps to AccountType.Loan is found again among the member's loans.
+            this.AddShareSecuredLoan();
+            var shareSecured = this.platform.Provider<IAccountProvider>().GetAccounts(MemberId, Pin).Last();
+            transfers.DoTransfer(MemberId, Pin, new Transfer { SourceAccount = accounts[0], ReceivingAccount = shareSecured, Amount = 10.00m });
+            Assert.Equal("299000", (string)this.Record("LOAN", "0004")["59"]);
         }
 
         [Fact]

@@ -43,12 +43,12 @@ namespace Garsabex.Platform.Implementations.SymitarConnect.Mapping
         {
             // These starting values are returned unchanged when the outer code is neither "S" nor
             // "L", or when the subtype has no case. Each branch below overwrites only the fields
-            // it names.
+            // it names. Only open accounts reach the session, so every status stays Open.
             var outObj = (
                 accountType: AccountType.Savings,
                 subType: AccountSubType.Loan,
                 access: AccountAccess.Unknown,
-                status: AccountStatusType.Closed
+                status: AccountStatusType.Open
             );
             switch (src.AccountType)
             {

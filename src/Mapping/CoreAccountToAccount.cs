@@ -16,7 +16,7 @@ namespace Garsabex.Platform.Implementations.SymitarConnect.Mapping
         }
 
         /// <summary>
-        /// Returns "L" only for Credit accounts. Every other platform type, including Loan and CD,
+        /// Returns "L" for Credit and Loan accounts. Every other platform type, including CD,
         /// maps to the share code "S".
         /// </summary>
         private string GetAccountType(Account account)
@@ -25,6 +25,7 @@ namespace Garsabex.Platform.Implementations.SymitarConnect.Mapping
             switch (account.AccountType)
             {
                 case Core.Enums.AccountType.Credit:
+                case Core.Enums.AccountType.Loan:
                     accountType = "L";
                     break;
             }

@@ -8,6 +8,7 @@
 using AutoMapper;
 using Garsabex.Platform.Core.Enums;
 using Garsabex.Platform.Core.Models;
+using System.Globalization;
 
 namespace Garsabex.Platform.Implementations.SymitarConnect.Mapping
 {
@@ -117,7 +118,7 @@ namespace Garsabex.Platform.Implementations.SymitarConnect.Mapping
                 // "12345.0000", parses to 12345 and is divided by 100 to give 123.45. If parsing
                 // fails, for example because the input already has a decimal point, convertedvalue
                 // stays zero and zero is returned.
-                if (decimal.TryParse(amount + ".0000", out var convertedvalue))
+                if (decimal.TryParse(amount + ".0000", NumberStyles.Number, CultureInfo.InvariantCulture, out var convertedvalue))
                 {
                     convertedvalue = convertedvalue / new decimal(100);
                 }

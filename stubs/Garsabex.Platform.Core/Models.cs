@@ -113,7 +113,7 @@ namespace Garsabex.Platform.Core.Enums
 
     public enum AccountAccess { Unknown, Internal, ExternalTransfers, Blocked }
 
-    public enum AccountStatusType { Closed }
+    public enum AccountStatusType { Open, Closed }
 
     public enum TransactionType { Debit, Credit }
 

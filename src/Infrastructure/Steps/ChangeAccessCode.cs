@@ -53,6 +53,13 @@ namespace Garsabex.Platform.Implementations.SymitarConnect.Infrastructure.Steps
                     return false;
                 }
             }
+            else
+            {
+                Trace.TraceWarning($"SymitarConnect: ChangeAccessCode Failed:{inquireAccessCodeResponse}");
+
+                session.TransactionFaultReason = "ChangeAccessCode Failed";
+                return false;
+            }
 
             return true;
         }

@@ -42,8 +42,7 @@ namespace Garsabex.Platform.Implementations.SymitarConnect.Infrastructure.Steps
                 var currentWarning = opernWarningSlotsResponseParts[j].Replace(target + "=", "");
                 if (currentWarning == "00000000")
                 {
-                    // Once we find 1, stay on it
-                    if (slotNumber != 0) continue;
+                    // A free slot is taken at once
                     slotNumber = i;
                     break;
                 }
@@ -61,7 +60,7 @@ namespace Garsabex.Platform.Implementations.SymitarConnect.Infrastructure.Steps
                 var createWarningOnSlotCommand = string.Format(Client.Commands.CreateWarningOnSlot, Guid.NewGuid(), session.Member.MemberId, session.Pin, configuration.SysUsername, configuration.SysPassword, requestFields);
 
                 var createWarningOnSlotResponse = socketConnection.SendCommand(createWarningOnSlotCommand);
-                if (createWarningOnSlotResponse?.IndexOf("~K0") < 0)
+                if ((createWarningOnSlotResponse?.IndexOf("~K0") ?? -1) < 0)
                 {
                     Trace.TraceWarning($"SymitarConnect: CreateAudioBlockFailed:{createWarningOnSlotResponse}");
 
@@ -73,7 +72,7 @@ namespace Garsabex.Platform.Implementations.SymitarConnect.Infrastructure.Steps
                 var freezeAccountCommand = string.Format(Client.Commands.FreezeAccount, Guid.NewGuid(), session.Member.MemberId, session.Pin, configuration.SysUsername, configuration.SysPassword);
 
                 var freezeAccountResponse = socketConnection.SendCommand(freezeAccountCommand);
-                if (freezeAccountResponse?.IndexOf("~K0") < 0)
+                if ((freezeAccountResponse?.IndexOf("~K0") ?? -1) < 0)
                 {
                     Trace.TraceWarning($"SymitarConnect: CreateAudioBlockFailed:{freezeAccountResponse}");
 

@@ -111,16 +111,16 @@ namespace Garsabex.Platform.Implementations.SymitarConnect.Infrastructure.Steps
                         account.AccountDescription = balanceOutputKeys[0]?.Replace("JDESCRIPTION=", "");
                         account.AccountType = "L";
                         account.AccountSubType = balanceOutputKeys[1]?.Replace("JTYPE=", "");
-                        account.CurrentBalance = double.Parse(balanceOutputKeys[2]?.Replace("J59=", "") ?? "0");
-                        account.AvailableBalance = double.Parse(balanceOutputKeys[3]?.Replace("JAVAILABLECREDIT=", "") ?? "0");
+                        account.CurrentBalance = double.Parse(balanceOutputKeys[2]?.Replace("J59=", "") ?? "0", CultureInfo.InvariantCulture);
+                        account.AvailableBalance = double.Parse(balanceOutputKeys[3]?.Replace("JAVAILABLECREDIT=", "") ?? "0", CultureInfo.InvariantCulture);
                         // Interest values are parsed and turned back into strings, so "0012.50" is
-                        // stored as "12.5", formatted in the current culture.
-                        account.InterestPrevYTD = double.Parse(balanceOutputKeys[4]?.Replace("JINTERESTLASTYEAR=", "") ?? "0").ToString();
-                        account.InterestYTD = double.Parse(balanceOutputKeys[5]?.Replace("JINTERESTYTD=", "") ?? "0").ToString();
+                        // stored as "12.5", formatted in the invariant culture.
+                        account.InterestPrevYTD = double.Parse(balanceOutputKeys[4]?.Replace("JINTERESTLASTYEAR=", "") ?? "0", CultureInfo.InvariantCulture).ToString(CultureInfo.InvariantCulture);
+                        account.InterestYTD = double.Parse(balanceOutputKeys[5]?.Replace("JINTERESTYTD=", "") ?? "0", CultureInfo.InvariantCulture).ToString(CultureInfo.InvariantCulture);
                         // A due date of eight zeros means none and leaves PaymentDueDate null; any
                         // other value must be eight digits in yyyyMMdd form or ParseExact throws.
                         account.PaymentDueDate = balanceOutputKeys[6] != "JDUEDATE=00000000" ? DateTime.ParseExact(balanceOutputKeys[6]?.Replace("JDUEDATE=", ""), "yyyyMMdd", CultureInfo.InvariantCulture).ToString() : null;
-                        account.PaymentAmount = double.Parse(balanceOutputKeys[7]?.Replace("JPAYMENTDUE=", "") ?? "0").ToString();
+                        account.PaymentAmount = double.Parse(balanceOutputKeys[7]?.Replace("JPAYMENTDUE=", "") ?? "0", CultureInfo.InvariantCulture).ToString(CultureInfo.InvariantCulture);
                         // Payoff, statement and past-due amounts keep the raw text after the
                         // prefix, unlike the parsed balances above.
                         account.PayoffAmount = balanceOutputKeys[8]?.Replace("JPAYOFFAMOUNT=", "") ?? "0";
@@ -135,8 +135,8 @@ namespace Garsabex.Platform.Implementations.SymitarConnect.Infrastructure.Steps
                             case "29":
                                 // Type 29 (marked CD) is the only loan type that gets a detail
                                 // query; its reply is read as maturity date, then dividends this
-                                // year, then dividends last year, and the maturity date must be a
-                                // yyyyMMdd value or ParseExact throws.
+                                // year, then dividends last year; an all-zero maturity date leaves
+                                // MaturityDate null, and any other must be yyyyMMdd or ParseExact throws.
                                 commandPhrase = "~JDIVYTD~JDIVLASTYEAR";
                                 var detailCommand = string.Format(Commands.GetLoanData,
                                                          Guid.NewGuid(),
@@ -148,10 +148,15 @@ namespace Garsabex.Platform.Implementations.SymitarConnect.Infrastructure.Steps
                                 var detailOutput = connection.SendCommand(detailCommand);
 
                                 var detailOutputStart = detailOutput.IndexOf("~K0~") + 4;
+                                // A detail reply without the marker leaves the detail fields unset.
+                                if (detailOutputStart < 4)
+                                {
+                                    break;
+                                }
                                 var detailKeys = detailOutput.Substring(detailOutputStart, detailOutput.Length - detailOutputStart).Split('~');
 
 
-                                account.MaturityDate = DateTime.ParseExact(detailKeys[0].Replace("JMATURITYDATE=", ""), "yyyyMMdd", CultureInfo.InvariantCulture).ToString();
+                                account.MaturityDate = detailKeys[0] != "JMATURITYDATE=00000000" ? DateTime.ParseExact(detailKeys[0].Replace("JMATURITYDATE=", ""), "yyyyMMdd", CultureInfo.InvariantCulture).ToString() : null;
                                 account.DividendYTD = detailKeys[1]?.Replace("JDIVYTD=", "");
                                 account.DividendPrevYTD = detailKeys[2]?.Replace("JDIVLASTYEAR=", "");
                                 break;

@@ -175,14 +175,19 @@ namespace Garsabex.Platform.Implementations.SymitarConnect.Infrastructure.Steps
                             var detailOutput = connection.SendCommand(detailCommand);
 
                             var detailOutputStart = detailOutput.IndexOf("~K0~") + 4;
+                            // A detail reply without the marker leaves the detail fields unset.
+                            if (detailOutputStart < 4)
+                            {
+                                break;
+                            }
                             var detailKeys = detailOutput.Substring(detailOutputStart, detailOutput.Length - detailOutputStart).Split('~');
 
                             if (Array.IndexOf(RegularShareTypes, account.AccountSubType) < 0)
                             {
 
-                                // The maturity date must be a yyyyMMdd value; an all-zero or any
-                                // other value makes ParseExact throw.
-                                account.MaturityDate = DateTime.ParseExact(detailKeys[0].Replace("JMATURITYDATE=", ""), "yyyyMMdd", CultureInfo.InvariantCulture).ToString();
+                                // An all-zero maturity date means none and leaves MaturityDate null;
+                                // any other value must be yyyyMMdd or ParseExact throws.
+                                account.MaturityDate = detailKeys[0] != "JMATURITYDATE=00000000" ? DateTime.ParseExact(detailKeys[0].Replace("JMATURITYDATE=", ""), "yyyyMMdd", CultureInfo.InvariantCulture).ToString() : null;
 
                                 account.DividendYTD = detailKeys[1]?.Replace("JDIVYTD=", "");
                                 account.DividendPrevYTD = detailKeys[2]?.Replace("JDIVLASTYEAR=", "");

@@ -36,7 +36,7 @@ namespace Garsabex.Platform.Implementations.SymitarConnect.Infrastructure.Steps
             var postCheckRequestCommand = string.Format(Client.Commands.PostCheckRequest, Guid.NewGuid(), session.Member.MemberId, session.Pin, configuration.SysUsername, Configuration.SysPassword, requestFields);
 
             var postCheckRequestResponse = socketConnection.SendCommand(postCheckRequestCommand);
-            if (postCheckRequestResponse?.IndexOf("~K0~") < 0)
+            if ((postCheckRequestResponse?.IndexOf("~K0~") ?? -1) < 0)
             {
                 Trace.TraceWarning($"SymitarConnect: PostCheckRequest Failed:{postCheckRequestResponse}");
                 session.TransactionFaultReason = "PostCheckRequest Failed";

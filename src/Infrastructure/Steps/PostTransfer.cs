@@ -40,7 +40,7 @@ namespace Garsabex.Platform.Implementations.SymitarConnect.Infrastructure.Steps
             var postTransferCommand = string.Format(Client.Commands.PostTransfer, Guid.NewGuid(), session.Member.MemberId, session.Pin, configuration.SysUsername, Configuration.SysPassword, requestFields);
 
             var postTransferResponse = socketConnection.SendCommand(postTransferCommand);
-            if (postTransferResponse?.IndexOf("~K0~") < 0)
+            if ((postTransferResponse?.IndexOf("~K0~") ?? -1) < 0)
             {
                 Trace.TraceWarning($"SymitarConnect: PostTransfer Failed:{postTransferResponse}");
                 session.TransactionFaultReason = "PostTransfer Failed";
