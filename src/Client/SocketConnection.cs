@@ -38,15 +38,15 @@ namespace Garsabex.Platform.Implementations.SymitarConnect.Client {
             if (!command.EndsWith(eot))
                 command += eot;
 
-            var AsyncBuffer = Encoding.ASCII.GetBytes(command);
+            var buffer = Encoding.ASCII.GetBytes(command);
 
             if (stream != null) {
-                stream.Write(AsyncBuffer);
+                stream.Write(buffer);
                 stream.Flush();
             } else {
-                var AsyncStream = client.GetStream();
-                AsyncStream.Write(AsyncBuffer, 0, AsyncBuffer.Length);
-                AsyncStream.Flush();
+                var networkStream = client.GetStream();
+                networkStream.Write(buffer, 0, buffer.Length);
+                networkStream.Flush();
             }
 
             var bytes = new byte[2048];
@@ -60,8 +60,7 @@ namespace Garsabex.Platform.Implementations.SymitarConnect.Client {
                     i = client.GetStream().Read(bytes, 0, bytes.Length);
                 }
 
-                var str = Encoding.ASCII.GetChars(bytes, 0, i);
-                sb.Append(str);
+                sb.Append(Encoding.ASCII.GetChars(bytes, 0, i));
             } while (sb.ToString().IndexOf(eot) == -1 && i != 0);
 
             return sb.ToString().Replace(eot, "");
