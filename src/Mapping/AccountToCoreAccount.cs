@@ -222,7 +222,7 @@ namespace Garsabex.Platform.Implementations.SymitarConnect.Mapping
             // fails to parse. TryParse then leaves parseResult at zero, and zero is returned.
             if (decimal.TryParse($"{amount}.0000", NumberStyles.Number, CultureInfo.InvariantCulture, out var parseResult))
             {
-                parseResult = parseResult /= 100.00M;
+                parseResult /= 100.00M;
             }
             return parseResult;
         }

@@ -11,7 +11,6 @@ namespace Garsabex.Platform.Implementations.SymitarConnect.Mapping
         public CoreAccountToAccount() {
             CreateMap<Core.Models.Account, Models.Account>()
                 .ForMember(dest => dest.AccountType, opts => opts.MapFrom(src => GetAccountType(src)))
-                .ForMember(dest => dest.AccountType, opts => opts.MapFrom(src => GetAccountType(src)))
                 ;
         }
 

@@ -120,7 +120,7 @@ namespace Garsabex.Platform.Implementations.SymitarConnect.Mapping
                 // stays zero and zero is returned.
                 if (decimal.TryParse(amount + ".0000", NumberStyles.Number, CultureInfo.InvariantCulture, out var convertedvalue))
                 {
-                    convertedvalue = convertedvalue / new decimal(100);
+                    convertedvalue = convertedvalue / 100M;
                 }
 
                 return convertedvalue;

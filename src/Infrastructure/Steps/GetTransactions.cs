@@ -90,7 +90,7 @@ namespace Garsabex.Platform.Implementations.SymitarConnect.Infrastructure.Steps
                 i = Array.IndexOf(transactionParts, transactionParts.FirstOrDefault(t => t.Contains("JEFFECTIVEDATE")));
                 transaction.TransactionDate = i > 0 ? DateTime.ParseExact(transactionParts[i].Replace("JEFFECTIVEDATE=", ""), "yyyyMMdd", CultureInfo.InvariantCulture).ToString(CultureInfo.InvariantCulture) : null;
                 i = Array.IndexOf(transactionParts, transactionParts.FirstOrDefault(t => t.Contains("JPOSTDATE")));
-                transaction.PostedDate = i > 0 ? DateTime.ParseExact(transactionParts[i].Replace("JPOSTDATE=", ""), "yyyyMMdd", CultureInfo.InvariantCulture).ToString(CultureInfo.InvariantCulture) : null; ;
+                transaction.PostedDate = i > 0 ? DateTime.ParseExact(transactionParts[i].Replace("JPOSTDATE=", ""), "yyyyMMdd", CultureInfo.InvariantCulture).ToString(CultureInfo.InvariantCulture) : null;
                 i = Array.IndexOf(transactionParts, transactionParts.FirstOrDefault(t => t.Contains("J20")));
                 transaction.TransactionDescription = i > 0 ? transactionParts[i].Replace("J20=", "") : null;
                 i = Array.IndexOf(transactionParts, transactionParts.FirstOrDefault(t => t.Contains("J21")));
